@@ -47,7 +47,7 @@ namespace PDLayer.Bin
                 tlvBinArray[12] = (byte)(crcResult);
                 tlvBinArray[13] = (byte)(crcResult >> 8);
                 tlvBinArray[14] = (byte)(crcResult >> 16);
-                tlvBinArray[15] = (byte)(crcResult);
+                tlvBinArray[15] = (byte)(crcResult >> 24);
             }
             return true;
         }

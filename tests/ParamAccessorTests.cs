@@ -100,7 +100,7 @@ namespace PDLayer.Bin.Tests
 
             Assert.True(TlvBinParamAccessor.GetArrayByBlockList(blocks, out byte[] tlv));
 
-            Assert.Equal(new byte[] { 0xE9, 0x03, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0x33, 0x59 }, tlv.Take(14));
+            Assert.Equal(new byte[] { 0xE9, 0x03, 0, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0x33, 0x59, 0, 0 }, tlv.Take(16));
             Assert.Equal(new byte[] { 0x14, 0, 0, 0, 0x44, 0x33, 0x22, 0x11, 8, 0, 0, 0, 0x02, 0x01, 0x04, 0x03, 0xAA, 0xBB, 0xCC, 0xDD }, tlv.Skip(16));
         }
 
