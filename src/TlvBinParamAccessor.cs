@@ -57,14 +57,14 @@ namespace PDLayer.Bin
         /// </summary>
         private static byte[] GetOneBlockData(Block block)
         {
-            int datalength = block.Data.Length + 16;
+            int blockDataLength = block.Data.Length + 16;
             int blockRawDataLength = block.Data.Length;
             int sleepTime = block.SleepTime;
-            byte[] result = new byte[datalength];
-            result[0] = (byte)(datalength);
-            result[1] = (byte)(datalength >> 8);
-            result[2] = (byte)(datalength >> 16);
-            result[3] = (byte)(datalength >> 24);
+            byte[] result = new byte[blockDataLength];
+            result[0] = (byte)(blockDataLength);
+            result[1] = (byte)(blockDataLength >> 8);
+            result[2] = (byte)(blockDataLength >> 16);
+            result[3] = (byte)(blockDataLength >> 24);
 
             result[4] = (byte)block.TagAddr;
             result[5] = (byte)(block.TagAddr >> 8);
